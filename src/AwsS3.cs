@@ -40,10 +40,16 @@ namespace MTurkMania.AWS.S3.Wrapper
                 BucketName = _bucketName
             };
 
-            var result = await _client.ListObjectsV2Async(request);
-            // A single ListObjectsV2 call returns at most one page of keys (up to 1000), so a
-            // larger bucket yields only the first page.
-            return result.S3Objects.Select(x => x.Key).ToList();
+            var keys = new List<string>();
+            ListObjectsV2Response result;
+            do
+            {
+                result = await _client.ListObjectsV2Async(request);
+                keys.AddRange(result.S3Objects.Select(x => x.Key));
+                request.ContinuationToken = result.NextContinuationToken;
+            } while (result.IsTruncated);
+
+            return keys;
         }
 
         public void OnUploadProgress(object sender, StreamTransferProgressArgs args)

@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Linq;
 using System.Threading.Tasks;
 using System.Windows.Forms;
 using Amazon;
@@ -37,8 +38,12 @@ namespace MTurkMania.AWS.S3.Wrapper.Tests
         {
             using (var s3 = Connect())
             {
-                await s3.UploadStringAsync("list/a", "a");
-                Assert.Contains("list/a", await s3.GetObjectList());
+                for (int i = 0; i < 1001; i++)
+                {
+                    await s3.UploadStringAsync("list/" + i, "x");
+                }
+                var keys = await s3.GetObjectList();
+                Assert.All(Enumerable.Range(0, 1001), i => Assert.Contains("list/" + i, keys));
             }
         }
 
