@@ -75,10 +75,6 @@ namespace MTurkMania.AWS.S3.Wrapper
         {
             ProgressBar = progressBar;
 
-            // Only the file name part of keyName becomes the object key, so a key given as a path
-            // such as "dir/a.txt" is stored as "a.txt" and any folder prefix is dropped.
-            keyName = System.IO.Path.GetFileName(keyName);
-
             var request = new PutObjectRequest()
             {
                 BucketName = _bucketName,

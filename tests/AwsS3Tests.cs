@@ -64,9 +64,9 @@ namespace MTurkMania.AWS.S3.Wrapper.Tests
                 {
                     try
                     {
-                        result = await s3.UploadFileAsync("a.txt", path, bar);
+                        result = await s3.UploadFileAsync("docs/a.txt", path, bar);
                         barValue = bar.Value;
-                        content = await s3.GetStringObject("a.txt");
+                        content = await s3.GetStringObject("docs/a.txt");
                     }
                     finally
                     {
@@ -80,7 +80,7 @@ namespace MTurkMania.AWS.S3.Wrapper.Tests
             Assert.Equal("file content", content);
             using (var client = new AmazonS3Client("key", "secret", RegionEndpoint.EUWest1))
             {
-                Assert.Equal(path, client.GetObjectMetadata(Bucket, "a.txt").Metadata["x-fa-file-path"]);
+                Assert.Equal(path, client.GetObjectMetadata(Bucket, "docs/a.txt").Metadata["x-fa-file-path"]);
             }
         }
 
