@@ -65,6 +65,11 @@ namespace MTurkMania.AWS.S3.Wrapper.Tests
                     try
                     {
                         result = await s3.UploadFileAsync("docs/a.txt", path, bar);
+                        // The SDK raises progress in the background, so the last step may come after the upload.
+                        for (int i = 0; i < 100 && bar.Value < 100; i++)
+                        {
+                            await Task.Delay(50);
+                        }
                         barValue = bar.Value;
                         content = await s3.GetStringObject("docs/a.txt");
                     }
