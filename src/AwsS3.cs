@@ -110,8 +110,6 @@ namespace MTurkMania.AWS.S3.Wrapper
 
         public async Task<string> GetStringObject(string keyName)
         {
-            string responseBody = "";
-
             var request = new GetObjectRequest()
             {
                 BucketName = _bucketName,
@@ -122,10 +120,8 @@ namespace MTurkMania.AWS.S3.Wrapper
             using (System.IO.Stream responseStream = response.ResponseStream)
             using (var reader = new System.IO.StreamReader(responseStream))
             {
-                responseBody = reader.ReadToEnd();
+                return reader.ReadToEnd();
             }
-
-            return responseBody;
         }
 
         public string GetBucket(string bucketName)
